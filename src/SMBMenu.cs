@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework;
 using System.Timers;
 using Celeste;
 using Celeste.Mod;
-using Celeste.Mod.Helpers;
 using CelesteSMB.Entities;
 using Microsoft.VisualBasic;
 using Monocle;
@@ -38,6 +37,7 @@ public class SMBMenu : global::Celeste.Oui
 		{
 			packIndex = SMBModule.smbKeys.IndexOf(SMBModule.PublicSaveData.PackName);
 		}
+		SMBModule.PublicSaveData.PackName = SMBModule.smbKeys[packIndex];
 
 		// Adding Count before subtracting 1 keeps the index non-negative. For example, with
 		// packIndex 0 and 5 keys, (0+5-1)%5 gives 4, the last key.
@@ -527,7 +527,7 @@ public class SMBMenu : global::Celeste.Oui
 			if (height > OpenHeight-110)
 				ActiveFont.DrawOutline("< " + Dialog.Clean($"celesteArcade_type_{SMBModule.PublicSaveData.type}") + " >", Position+new Vector2(425, height - 240), new Vector2(0.5f, 0),
 					Vector2.One * 1f, col, 2, Color.Black);
-			if (SMBModule.PublicSaveData.type == GameplayType.Normal)
+			if (SMBModule.PublicSaveData.type == GameplayType.Arcade)
 				ActiveFont.Draw($"{Dialog.Clean("celesteArcade_score")}: {SMBModule.PublicSaveData.GetHighscore(bookmarks[1].Key):n0}", Position+new Vector2(425, height - 180), new Vector2(0.5f, 0.0f), Vector2.One * 1f, Color.Black * 0.8f);
 			else
 				ActiveFont.Draw(Dialog.Clean($"celesteArcade_type_{SMBModule.PublicSaveData.type}Explain"), Position+new Vector2(425, height - 170), new Vector2(0.5f, 0.0f), Vector2.One * 0.75f, Color.Black * 0.8f);

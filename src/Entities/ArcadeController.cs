@@ -1,23 +1,14 @@
 using Celeste;
 using Celeste.Mod.Entities;
-using Celeste.Mod.UI;
 using Monocle;
-using Mono.Cecil;
-using Mono.Cecil.Cil;
-using MonoMod.Cil;
-using MonoMod.RuntimeDetour;
-using MonoMod.RuntimeDetour.HookGen;
 using System;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
-using static Celeste.Mod.SMB2.ScoreDisplay;
+using static CelesteSMB.Entities.ScoreDisplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Security.Policy;
-using static Celeste.Mod.SMB2.CoinCounts;
-using Celeste.Mod.SMB2;
 using static Celeste.Level;
-using Celeste.Mod.Meta;
 
 namespace CelesteSMB.Entities;
 
@@ -107,8 +98,8 @@ public class ArcadeController : Entity
         RecordScore = false;
         DidPause = false;
 
-        // Highscores are read and written only in endurance play.
-        if(SMBModule.PublicSaveData.type == GameplayType.Endurance)
+        // Highscores are read and written only in Arcade play.
+        if(SMBModule.PublicSaveData.type == GameplayType.Arcade)
         {
             int highscore = SMBModule.PublicSaveData.GetHighscore(SMBModule.CurrentPack.PackID ?? "");
             // A first score never sets RecordScore, because a stored highscore of zero fails the
@@ -141,7 +132,7 @@ public class ArcadeController : Entity
         }
     }
     /// <summary>
-    /// Lives of -1 means unlimited: Training, Island and Singles use it, and endurance gets 3. Any
+    /// Lives of -1 means unlimited: Training, Relaxed and Explore use it, and Arcade gets 3. Any
     /// other type leaves Lives unchanged.
     /// </summary>
     public ArcadeController() : base()
@@ -158,11 +149,11 @@ public class ArcadeController : Entity
         {
             switch (SMBModule.PublicSaveData.type)
             {
-                case GameplayType.Endurance:
+                case GameplayType.Arcade:
                     Lives = 3;
                     break;
-                case GameplayType.Island:
-                case GameplayType.Singles:
+                case GameplayType.Relaxed:
+                case GameplayType.Explore:
                     Lives = -1;
                     break;
             }

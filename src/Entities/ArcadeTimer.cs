@@ -1,26 +1,14 @@
 using Celeste;
 using Celeste.Mod.Entities;
-using Celeste.Mod.UI;
 using Monocle;
-using Mono.Cecil;
-using Mono.Cecil.Cil;
-using MonoMod.Cil;
-using MonoMod.RuntimeDetour;
-using MonoMod.RuntimeDetour.HookGen;
 using System.Reflection.Emit;
 using System.Security.Cryptography;
-using static Celeste.Mod.SMB2.ScoreDisplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System.Security.Policy;
-using static Celeste.Mod.SMB2.Endscreen;
-using static Celeste.Mod.SMB2.CoinCounts;
-using Celeste.Mod.SMB2;
 using static Celeste.Level;
-using Celeste.Mod.Meta;
 using Celeste.Mod;
 using System.IO;
-using Celeste.Pico8;
 
 namespace CelesteSMB.Entities;
 

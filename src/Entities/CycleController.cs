@@ -4,8 +4,6 @@ using Celeste.Mod;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.Cil;
-using MonoMod.Utils;
 
 namespace CelesteSMB.Entities;
 

@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Celeste;
 using Celeste.Mod.Entities;
-using Celeste.Mod.SMB;
 using CelesteSMB;
 using CelesteSMB.SaveInfo;
 using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.Utils;
 
 namespace CelesteSMB.Entities;
 

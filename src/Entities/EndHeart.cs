@@ -4,15 +4,11 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Celeste;
-using Celeste.Mod.CelesteSMB.Menu;
 using Celeste.Mod.Entities;
-using Celeste.Mod.SMB;
 using CelesteSMB.SaveInfo;
 using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Monocle;
-using MonoMod.RuntimeDetour;
-using static Celeste.Trigger;
 using EventInstance = FMOD.Studio.EventInstance;
 
 namespace CelesteSMB.Entities;
@@ -171,9 +167,9 @@ public class EndHeart : Entity
         {
             level.TimerStopped = true;
             ready = false;
-            // The points tally only runs in Training or Time mode. Otherwise the routine can
+            // The points tally only runs in Training or Arcade mode. Otherwise the routine can
             // continue at once.
-            if (SMBModule.PublicSaveData.PackName == "Training" || SMBModule.PublicSaveData.type == GameplayType.Time)
+            if (SMBModule.PublicSaveData.PackName == "Training" || SMBModule.PublicSaveData.type == GameplayType.Arcade)
             {
                 Add(new Coroutine(CountRoutine()));
             }
