@@ -445,7 +445,11 @@ public class LevelExit : Scene
 		}
 	}
 
-	public override void Render() => ActiveFont.Draw("Area complete", new Vector2(960, 540), Vector2.One / 2, Vector2.One, Color.White);
+	public override void Render()
+	{
+		if (mode == Mode.Completed)
+			ActiveFont.Draw("Area complete", new Vector2(960, 540), Vector2.One / 2, Vector2.One, Color.White);
+	}
 }
 
 public class ScreenWipe : Entity

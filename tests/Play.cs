@@ -15,7 +15,7 @@ public abstract class Play : IDisposable
 	protected Play() => Host.Boot(save);
 
 	/// <summary>Runs the commands and gives the screen after the last.</summary>
-	protected static string Do(params string[] commands) => commands.Select(Host.Run).Last();
+	protected static string Do(params string[] commands) => commands.Select(Host.Run).ToList().Last();
 
 	protected static Level Level => Engine.Scene as Level;
 
