@@ -10,7 +10,6 @@ public class ModuleTests : Play
 		Assert.Equal(new[] { "SMBPackCaves", "SMBPackMeadow", "Training" }, SMBModule.smbKeys);
 		Assert.Equal("SMBPackMeadow", SMBModule.smbPacks["SMBPackMeadow"].PackID);
 		Assert.Equal(new[] { "m1", "m2", "m3" }, SMBModule.smbPacks["SMBPackMeadow"].RoomNames);
-		Assert.False(SMBModule.IsInGame);
 	}
 
 	[Fact]

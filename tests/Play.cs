@@ -10,7 +10,7 @@ using Xunit;
 /// <summary>Each test boots the host with a fresh save folder and plays by typed commands.</summary>
 public abstract class Play : IDisposable
 {
-	private readonly string save = Path.Combine(Path.GetTempPath(), "smb-test-" + Guid.NewGuid());
+	protected readonly string save = Path.Combine(Path.GetTempPath(), "smb-test-" + Guid.NewGuid());
 
 	protected Play() => Host.Boot(save);
 
