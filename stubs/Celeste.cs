@@ -115,7 +115,7 @@ public class Settings
 
 public struct Assists
 {
-	public enum DashModes { Normal, Two, Infinite }
+	public enum DashModes { Normal }
 
 	public static readonly Assists Default = new Assists { GameSpeed = 10 };
 	public int GameSpeed;
@@ -428,7 +428,7 @@ public static class LevelEnter
 /// until confirm is pressed, and the overworld opens.</summary>
 public class LevelExit : Scene
 {
-	public enum Mode { SaveAndQuit, GiveUp, Completed }
+	public enum Mode { GiveUp, Completed }
 
 	private readonly Mode mode;
 
@@ -629,7 +629,7 @@ public class DashSwitch
 	public enum Sides { Up, Down, Left, Right }
 }
 
-public enum DashCollisionResults { NormalCollision, Rebound, Bounce, Ignore }
+public enum DashCollisionResults { NormalCollision }
 
 public delegate DashCollisionResults DashCollision(Player player, Vector2 direction);
 
@@ -903,7 +903,7 @@ public abstract class Oui : Entity
 /// opens, else the chapter select; Goto leaves the current one and enters the next.</summary>
 public class Overworld : Scene
 {
-	public enum StartMode { Titlescreen, MainMenu, AreaComplete, AreaQuit }
+	public enum StartMode { MainMenu, AreaComplete, AreaQuit }
 
 	public readonly List<Oui> UIs = new();
 	public Oui Current, Next;
@@ -955,13 +955,11 @@ public class Overworld : Scene
 	}
 }
 
-/// <summary>A plain chapter select: left and right browse the areas, confirm opens the chapter
-/// panel for the one shown.</summary>
-public class OuiChapterSelect : Oui
+/// <summary>The stand-in's own plain Ouis: shown on entering, hidden on leaving.</summary>
+public abstract class PlainOui : Oui
 {
 	public override IEnumerator Enter(Oui from)
 	{
-		Visible = true;
 		yield break;
 	}
 
@@ -970,7 +968,12 @@ public class OuiChapterSelect : Oui
 		Visible = false;
 		yield break;
 	}
+}
 
+/// <summary>A plain chapter select: left and right browse the areas, confirm opens the chapter
+/// panel for the one shown.</summary>
+public class OuiChapterSelect : PlainOui
+{
 	public override void Update()
 	{
 		base.Update();
@@ -991,22 +994,12 @@ public class OuiChapterSelect : Oui
 }
 
 /// <summary>A plain chapter panel: it names the area; cancel goes back to the chapter select.</summary>
-public class OuiChapterPanel : Oui
+public class OuiChapterPanel : PlainOui
 {
 	public override IEnumerator Enter(Oui from) =>
-		On.Celeste.OuiChapterPanel.Chain((s, f) => s.OrigEnter())(this, from);
+		On.Celeste.OuiChapterPanel.Chain((s, f) => s.OrigEnter(f))(this, from);
 
-	private IEnumerator OrigEnter()
-	{
-		Visible = true;
-		yield break;
-	}
-
-	public override IEnumerator Leave(Oui next)
-	{
-		Visible = false;
-		yield break;
-	}
+	private IEnumerator OrigEnter(Oui from) => base.Enter(from);
 
 	public override void Update()
 	{

@@ -57,7 +57,7 @@ namespace Celeste.Mod
 
 	public class ModAsset
 	{
-		public string PathVirtual, File;
+		public string File;
 
 		public bool TryDeserialize<T>(out T result)
 		{
@@ -134,7 +134,7 @@ namespace Celeste.Mod
 			public static bool TryGet(string path, out ModAsset asset)
 			{
 				string file = Find(path + ".yaml");
-				asset = file == null ? null : new ModAsset { PathVirtual = path, File = file };
+				asset = file == null ? null : new ModAsset { File = file };
 				return asset != null;
 			}
 		}

@@ -363,7 +363,7 @@ public class Coroutine : Component
 
 public class Tween : Component
 {
-	public enum TweenMode { Persist, Oneshot }
+	public enum TweenMode { Oneshot }
 
 	public Action<Tween> OnUpdate;
 	public float Percent, Eased;
