@@ -769,7 +769,7 @@ public class Player : Entity
 			Speed.Y = Calc.Approach(Speed.Y, 160, 900 * delta);
 		MoveAxis(Speed.X * delta, Vector2.UnitX);
 		MoveAxis(Speed.Y * delta, Vector2.UnitY);
-		bool onGround = Bottom >= SceneAs<Level>().Session.LevelData.Bounds.Bottom || Scene.Tracker.GetEntities<Solid>().Any(s => CollideCheck(s, Position + Vector2.UnitY));
+		bool onGround = Position.Y + 1 > Floor || SolidAt(Position + Vector2.UnitY) != null;
 		if (onGround && StateMachine.State == StNormal)
 		{
 			Speed.X = Calc.Approach(Speed.X, 0, 1000 * delta);
@@ -785,13 +785,12 @@ public class Player : Entity
 	/// dash, is told of the dash. The room's floor stops a fall.</summary>
 	private void MoveAxis(float amount, Vector2 axis)
 	{
-		float floor = SceneAs<Level>().Session.LevelData.Bounds.Bottom;
 		while (amount != 0 && Scene != null)
 		{
 			float step = Math.Clamp(amount, -1, 1);
 			Vector2 next = Position + axis * step;
-			Solid hit = (Solid)Scene.Tracker.GetEntities<Solid>().FirstOrDefault(s => CollideCheck(s, next));
-			if (hit != null || (axis.Y > 0 && next.Y > floor))
+			Solid hit = SolidAt(next);
+			if (hit != null || next.Y > Floor)
 			{
 				if (hit != null && StateMachine.State == StDash)
 					hit.OnDashCollide?.Invoke(this, axis * Math.Sign(step));
@@ -802,6 +801,11 @@ public class Player : Entity
 			amount -= step;
 		}
 	}
+
+	/// <summary>The room's floor: the player's feet (its position) stay at or above it.</summary>
+	private float Floor => SceneAs<Level>().Session.LevelData.Bounds.Bottom;
+
+	private Solid SolidAt(Vector2 at) => (Solid)Scene.Tracker.GetEntities<Solid>().FirstOrDefault(s => CollideCheck(s, at));
 
 	public void PointBounce(Vector2 from)
 	{
