@@ -54,6 +54,15 @@ public class CycleTests : Play
 	}
 
 	[Fact]
+	public void ATrackSpinnerStandsOnItsFirstNodeUntilItsCycleMovesIt()
+	{
+		Level.Reload();
+		Do("wait 1");
+		Assert.Equal(new[] { new Vector2(240, 90), new Vector2(240, 110), new Vector2(240, 130) },
+			Level.Tracker.GetEntities<CycleTrackSpinner>().Select(s => s.Position));
+	}
+
+	[Fact]
 	public void ATrackSpinnerKillsThePlayerAndStops()
 	{
 		CycleTrackSpinner spinner = Level.Tracker.GetEntity<CycleTrackSpinner>();

@@ -25,7 +25,7 @@ public abstract class BaseSpinner : Entity
     private DustGraphic dusty;
     private Vector2 outwards;
 
-    public BaseSpinner(EntityData data, Vector2 offset)
+    public BaseSpinner(EntityData data, Vector2 offset) : base(data.Position + offset)
     {
         // A circle plus a thin horizontal bar. The two colliders together form the hit area.
         Collider = new ColliderList(new Circle(6f), new Hitbox(16f, 4f, -8f, -3f));
