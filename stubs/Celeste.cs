@@ -225,8 +225,9 @@ public class MapData
 
 	private static EntityData ReadEntity(Dictionary<string, object> values)
 	{
-		float Number(string key) => values.TryGetValue(key, out object v) ? float.Parse((string)v, System.Globalization.CultureInfo.InvariantCulture) : 0;
-		Vector2 Point(object p) => new Vector2(float.Parse((string)((List<object>)p)[0]), float.Parse((string)((List<object>)p)[1]));
+		float Parse(object v) => float.Parse((string)v, System.Globalization.CultureInfo.InvariantCulture);
+		float Number(string key) => values.TryGetValue(key, out object v) ? Parse(v) : 0;
+		Vector2 Point(object p) => new Vector2(Parse(((List<object>)p)[0]), Parse(((List<object>)p)[1]));
 		return new EntityData
 		{
 			Name = (string)values["Name"],
