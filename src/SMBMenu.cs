@@ -148,7 +148,7 @@ public class SMBMenu : global::Celeste.Oui
 			
 			// The background card that changes sides dips by up to 40 at the midpoint (f=0.5), so
 			// it passes behind the other cards instead of through them.
-			bgSwapY.Position.Y = -80 - Calc.SineMap(f * 3.1415927f, 0, 40);
+			bgSwapY.Position.Y = -80 - Calc.SineMap(f * 3.1415927f, -40, 40);
 
 			toFront.Position.Y = MathHelper.Lerp(-80, 20, Ease.BigBackOut(f)) + Calc.SineMap(f * 3.1415927f, -60, 60);
 

@@ -40,25 +40,30 @@ public class CycleTests : Play
 	}
 
 	[Fact]
-	public void TheRotateSpinnerTurnsWithTheCycleAroundItsBlock()
+	public void TheRotateSpinnersTurnWithTheCycleAroundTheirBlockHalfATurnApartByTheirOffset()
 	{
-		CycleSpinner spinner = Level.Tracker.GetEntity<CycleSpinner>();
+		CycleSpinner[] spinners = Level.Tracker.GetEntities<CycleSpinner>().Cast<CycleSpinner>().ToArray();
 		foreach (float time in new[] { 2.5f, 3.3f })
 		{
 			WaitForTime(time);
 			Vector2 center = Block.Position + new Vector2(16, 8);
-			Assert.Equal(28, Vector2.Distance(center, spinner.Position), 0.01);
-			float turned = MathHelper.WrapAngle(Calc.Angle(center, spinner.Position) + MathHelper.PiOver2 - MathHelper.Pi * GetTime("gears"));
+			Assert.Equal(28, Vector2.Distance(center, spinners[0].Position), 0.01);
+			float turned = MathHelper.WrapAngle(Calc.Angle(center, spinners[0].Position) + MathHelper.PiOver2 - MathHelper.Pi * GetTime("gears"));
 			Assert.InRange(Math.Abs(turned), 0, 0.1);
+			Assert.Equal(0, Vector2.Distance(center * 2 - spinners[0].Position, spinners[1].Position), 0.01);
 		}
 	}
 
 	[Fact]
-	public void ATrackSpinnerStandsOnItsFirstNodeUntilItsCycleMovesIt()
+	public void ATrackSpinnerStandsOnItsFirstNodeUntilItsCycleMovesItAndOnTheNodeATimeJumpStopsAt()
 	{
 		Level.Reload();
 		Do("wait 1");
 		Assert.Equal(new[] { new Vector2(240, 90), new Vector2(240, 110), new Vector2(240, 130) },
+			Level.Tracker.GetEntities<CycleTrackSpinner>().Select(s => s.Position));
+		SetTime(-1.05f);
+		Do("wait 1");
+		Assert.Equal(new[] { new Vector2(300, 90), new Vector2(300, 110), new Vector2(300, 130) },
 			Level.Tracker.GetEntities<CycleTrackSpinner>().Select(s => s.Position));
 	}
 
@@ -76,13 +81,13 @@ public class CycleTests : Play
 	}
 
 	[Fact]
-	public void ASwitchSetsItsCycleStateAndPressesTheSwitchesOfThatStateOnly()
+	public void ASwitchSetsItsCycleStateAndPressesTheSwitchesOfThatCycleAndStateOnly()
 	{
 		TimeSwitch[] switches = Level.Tracker.GetEntities<TimeSwitch>().Cast<TimeSwitch>().OrderBy(s => s.X).ToArray();
-		Assert.Equal((true, false), (switches[0].Collidable, switches[1].Collidable));
+		Assert.Equal((true, false, true), (switches[0].Collidable, switches[1].Collidable, switches[2].Collidable));
 		Do("dash up", "wait 10");
-		Assert.Equal(CycleState.Rewind, GetCycleState("gears"));
-		Assert.Equal((false, true), (switches[0].Collidable, switches[1].Collidable));
+		Assert.Equal((CycleState.Rewind, CycleState.Playing), (GetCycleState("gears"), GetCycleState("belt")));
+		Assert.Equal((false, true, true), (switches[0].Collidable, switches[1].Collidable, switches[2].Collidable));
 
 		float time = GetTime("gears");
 		Do("wait 1");
@@ -120,7 +125,7 @@ public class CycleTests : Play
 		Backdrop bubbles = Level.Backgrounds.Single();
 		Vector2[] Positions() => ((Array)typeof(Bubbles).GetField("bubbles", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bubbles))
 			.Cast<object>().Select(b => (Vector2)b.GetType().GetField("position").GetValue(b)).ToArray();
-		Level.Wind = new Vector2(0.1f, 0);
+		Level.Wind = new Vector2(300, 0);
 		Vector2[] before = Positions();
 		Do("wait 1");
 		Vector2[] after = Positions();

@@ -45,6 +45,10 @@ public class RunTests : Play
 		Assert.True(SMBModule.PublicSaveData.IsUnlocked("SMBPackMeadow", 2));
 		Assert.Contains("Last Hill", Do("wait 100"));
 		Assert.Equal("m3", Level.Session.Level);
+
+		SMBModule.CurrentPack.RoomNames.Remove("m3");
+		Level.Reload();
+		Assert.Contains("Last Hill", Do("wait 60"));
 	}
 
 	[Fact]
@@ -131,7 +135,7 @@ public class RunTests : Play
 
 		player.Position = new Microsoft.Xna.Framework.Vector2(heart.Left - 5, 178);
 		player.Speed = new Microsoft.Xna.Framework.Vector2(60, 0);
-		player.Inventory.Dashes = 0;
+		player.Dashes = 0;
 		Do("wait 5");
 		Assert.False(heart.Collidable);
 	}

@@ -64,7 +64,7 @@ namespace CelesteSMB.Deco
                 Vector2 pos = bubbles[i].position;
                 // Rise speed is 15 to 45 pixels per second by depth.
                 pos.Y -= (bubbles[i].depth + .5f) * Engine.DeltaTime * 30;
-                pos.X += level.Wind.X * 50;
+                pos.X += level.Wind.X * Engine.DeltaTime;
                 // Wrapping negatives up first, since C# % keeps the sign of the left operand.
                 while(pos.X < 0)
                 {

@@ -184,7 +184,10 @@ public class CycleController : Entity
                 };
             // Speed moves at most 3 units per second, so going from Playing (1) to Rewind (-2)
             // takes about one second.
-            speed = Calc.Approach(speed, nextSpeed, Engine.DeltaTime * 3);
+            if (UsingPreview)
+                previewSpeed = Calc.Approach(previewSpeed, nextSpeed, Engine.DeltaTime * 3);
+            else
+                speed = Calc.Approach(speed, nextSpeed, Engine.DeltaTime * 3);
         }
         base.Update();
     }

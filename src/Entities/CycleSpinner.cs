@@ -40,6 +40,7 @@ public abstract class BaseSpinner : Entity
             // Unknown sprite names fall through to the blade look.
             case "blade":
             default:
+                SpinnerType = "blade";
                 Add(Sprite = GFX.SpriteBank.Create("templeBlade"));
                 Sprite.Play("idle");
                 break;
@@ -248,9 +249,9 @@ public class CycleSpinner : BaseSpinner
         
         if (cycle != null)
         {
-            // A cycle time of 2 divided by localSpeed makes one full turn. Map sends val 0 to 1
-            // onto Pi to -Pi.
-            float val = CycleController.GetTime(cycle) * localSpeed / 2;
+            // A cycle time of 2 divided by localSpeed makes one full turn, and the offset is counted
+            // in turns. Map sends val 0 to 1 onto Pi to -Pi.
+            float val = CycleController.GetTime(cycle) * localSpeed / 2 + cycleOffset;
             if (Clockwise) val = 0 - val;
             MoveTo(center + Calc.AngleToVector((Calc.Map(val, 0f, 1f, MathHelper.Pi, 0f - MathHelper.Pi)) + rotInit, length));
         }
@@ -320,11 +321,11 @@ public class CycleTrackSpinner : BaseSpinner
             value %= time;
             Vector2 newPos;
 
-            // While waiting, newPos is not applied, because the previous move already ended on
-            // this node.
+            // While waiting, it stands on this node, also when the time jumped here.
             if (value <= stopTime)
             {
                 newPos = GetNode(nodeInd);
+                MoveTo(newPos);
                 if (lastValue > stopTime)
                     OnTrackStopped();
             }

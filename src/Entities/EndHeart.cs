@@ -84,7 +84,7 @@ public class EndHeart : Entity
         // The arcade level number is this room's index in the pack. It stays -1 if the room is not
         // in RoomNames.
         ArcadeController.Level = SMBModule.CurrentPack.RoomNames.IndexOf(SceneAs<Level>().Session.Level);
-        string bestname = $"{SMBModule.CurrentPack.MapName}_{SMBModule.CurrentPack.RoomNames[ArcadeController.Level]}";
+        string bestname = $"{SMBModule.CurrentPack.MapName}_{SceneAs<Level>().Session.Level}";
         scene.Add(new LevelNameDisplay(bestname));
     }
 
@@ -93,7 +93,7 @@ public class EndHeart : Entity
     {
         // The heart breaks on a dash, or with no dashes left, but only if the player is moving.
         // Otherwise the player bounces off and keeps their dash count.
-        if (player.DashAttacking || player.Inventory.Dashes == 0)
+        if (player.DashAttacking || player.Dashes == 0)
         {
             if (player.Speed != Vector2.Zero)
                 BreakHeart(player);

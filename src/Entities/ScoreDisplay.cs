@@ -199,7 +199,7 @@ namespace CelesteSMB.Entities
 
                 if (ArcadeController.Tempscore > 0)
                 {
-                    RenderMono($"+{ArcadeController.Tempscore}", Entity.Position + new Vector2(-10f, 15f + wiggler.Value * 6f), 1f, Vector2.One * 0.6f, Color.Gold, 1f);
+                    RenderMono($"+{ArcadeController.Tempscore}", Entity.Position + new Vector2(-10f, 15f + tempWiggler.Value * 6f), 1f, Vector2.One * 0.6f, Color.Gold, 1f);
                 }
 
                 if (scoreTweens != null)

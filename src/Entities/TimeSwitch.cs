@@ -139,11 +139,12 @@ namespace CelesteSMB.Entities
             if (!isPressed && direction == pressDirection)
             {
                 Audio.Play("event:/game/05_mirror_temple/button_activate", base.Position);
-                // Every switch in the scene is updated, whatever its cycle name, so switches
-                // sharing a state press and the rest release.
+                // Every switch of the same cycle is updated, so switches sharing a state press and
+                // the rest release.
                 foreach(TimeSwitch entity in Scene.Tracker.GetEntities<TimeSwitch>())
                 {
-                    entity.SetPressed(entity.cycleState == cycleState);
+                    if (entity.cycle == cycle)
+                        entity.SetPressed(entity.cycleState == cycleState);
                 }
                 CycleController.SetCycleState(cycle, cycleState);
             }
