@@ -17,7 +17,7 @@ namespace CelesteSMB;
 /// Overworld card carousel that lists the packs in SMBModule.smbKeys. Slots 0, 1 and 2 are the
 /// left, centre and right bookmarks, and slot 1 is the selected pack.
 /// </summary>
-public class SMBMenu : global::Celeste.Oui
+public class SMBMenu : Oui
 {
 	public static Vector2 OpenPosition => new Vector2(1070, 100);
 	public static Vector2 ClosePosition => new Vector2(2220, 100);
@@ -43,7 +43,7 @@ public class SMBMenu : global::Celeste.Oui
 		// packIndex 0 and 5 keys, (0+5-1)%5 gives 4, the last key.
 		bookmarks[0] = new Bookmark(SMBModule.smbKeys[(packIndex+SMBModule.smbKeys.Count-1)%SMBModule.smbKeys.Count])
 		{
-			Position = new Vector2(220, -80),
+			Position = new Vector2(220, BG_HEIGHT),
 			depth = 0
 		};
 		bookmarks[1] = new Bookmark(SMBModule.smbKeys[packIndex])
@@ -53,7 +53,7 @@ public class SMBMenu : global::Celeste.Oui
 		};
 		bookmarks[2] = new Bookmark(SMBModule.smbKeys[(packIndex+1)%SMBModule.smbKeys.Count])
 		{
-			Position = new Vector2(620, -80),
+			Position = new Vector2(620, BG_HEIGHT),
 			depth = 0
 		};
 		interactions = true;
@@ -69,7 +69,7 @@ public class SMBMenu : global::Celeste.Oui
 		{
 			initBookmarks();
 			packStart = null;
-			height = 250;
+			height = ClosedHeight;
 			interactions = true;
 			Focused = true;
 			trainingPack = null;
@@ -95,9 +95,9 @@ public class SMBMenu : global::Celeste.Oui
 			yield break;
 		// Every card is snapped back to its rest position before the animation starts, so a swap
 		// never begins from a pose left half-finished by the previous one.
-		bookmarks[0].Position = new Vector2(220, -80);
+		bookmarks[0].Position = new Vector2(220, BG_HEIGHT);
 		bookmarks[1].Position = new Vector2(420, 20);
-		bookmarks[2].Position = new Vector2(620, -80);
+		bookmarks[2].Position = new Vector2(620, BG_HEIGHT);
 		Bookmark toBack = bookmarks[1];
 		
 		Bookmark toFront;
@@ -148,11 +148,11 @@ public class SMBMenu : global::Celeste.Oui
 			
 			// The background card that changes sides dips by up to 40 at the midpoint (f=0.5), so
 			// it passes behind the other cards instead of through them.
-			bgSwapY.Position.Y = -80 - Calc.SineMap(f * 3.1415927f, -40, 40);
+			bgSwapY.Position.Y = BG_HEIGHT - Calc.SineMap(f * MathHelper.Pi, -40, 40);
 
-			toFront.Position.Y = MathHelper.Lerp(-80, 20, Ease.BigBackOut(f)) + Calc.SineMap(f * 3.1415927f, -60, 60);
+			toFront.Position.Y = MathHelper.Lerp(BG_HEIGHT, 20, Ease.BigBackOut(f)) + Calc.SineMap(f * MathHelper.Pi, -60, 60);
 
-			toBack.Position.Y = MathHelper.Lerp(20, -80, Ease.BigBackIn(f)) + Calc.SineMap(f * 3.1415927f, -20, 20);
+			toBack.Position.Y = MathHelper.Lerp(20, BG_HEIGHT, Ease.BigBackIn(f)) + Calc.SineMap(f * MathHelper.Pi, -20, 20);
 			
 			// Render draws a card in front of the main card once its depth is above 0.5, so the
 			// front and back cards trade layers at the halfway point.
@@ -165,8 +165,8 @@ public class SMBMenu : global::Celeste.Oui
 		toRight.Position.X = 620;
 		
 		toFront.Position.Y = 20;
-		toBack.Position.Y = -80;
-		bgSwapY.Position.Y = -80;
+		toBack.Position.Y = BG_HEIGHT;
+		bgSwapY.Position.Y = BG_HEIGHT;
 		
 		SMBModule.PublicSaveData.PackName = bookmarks[1].Key;
 	}
@@ -435,7 +435,7 @@ public class SMBMenu : global::Celeste.Oui
 	{
 		initBookmarks();
 		Overworld.Mountain.GotoRotationMode();
-		height = 250;
+		height = ClosedHeight;
 		Position = ClosePosition;
 		for (float p = 0; p < 1; p += Engine.DeltaTime*4)
 		{
@@ -472,47 +472,42 @@ public class SMBMenu : global::Celeste.Oui
 		{
 			return;
 		}
-		float oohmi = 0.5f;
+		float frontDepth = 0.5f;
 		base.Render();
-		SMBPackData pb = null;
-		if (bookmarks[1].Key != "Training")
-		{
-			pb = SMBModule.smbPacks[bookmarks[1].Key];
-		}
 
 		// A pack with a death record of 0 gets the golden card art. Training never does.
-		var tex = global::Celeste.GFX.Gui[(bookmarks[1].Key != "Training" && SMBModule.PublicSaveData.GetDeathRecord(bookmarks[1].Key) == 0) ? "areaselect/cardtop_golden" : "areaselect/cardtop"];
-		var tex2 = global::Celeste.GFX.Gui[(bookmarks[1].Key != "Training" && SMBModule.PublicSaveData.GetDeathRecord(bookmarks[1].Key) == 0) ? "areaselect/card_golden" : "areaselect/card"];
-		var tex3 = global::Celeste.GFX.Gui["areaselect/title"];
-		var tex4 = global::Celeste.GFX.Gui["areaselect/accent"];
-		Color col;
+		var cardTop = GFX.Gui[(bookmarks[1].Key != "Training" && SMBModule.PublicSaveData.GetDeathRecord(bookmarks[1].Key) == 0) ? "areaselect/cardtop_golden" : "areaselect/cardtop"];
+		var card = GFX.Gui[(bookmarks[1].Key != "Training" && SMBModule.PublicSaveData.GetDeathRecord(bookmarks[1].Key) == 0) ? "areaselect/card_golden" : "areaselect/card"];
+		var title = GFX.Gui["areaselect/title"];
+		var accent = GFX.Gui["areaselect/accent"];
+		Color highlight;
 		// Cards with depth at or below 0.5 are drawn before the card body, so they sit behind it.
 		// The rest are drawn afterwards, in front.
 		foreach (var bookmark in bookmarks)
-            if (bookmark.depth <= oohmi) bookmark.Render(Position + Vector2.UnitY * height);
+            if (bookmark.depth <= frontDepth) bookmark.Render(Position + Vector2.UnitY * height);
 		// Only the bottom `height` pixels of the card texture are drawn, so the card looks like it
 		// is unrolling as `height` animates.
-		tex2 = tex2.GetSubtexture(0, tex2.Height-(int)height, tex2.Width, (int)height);
-		tex2.Draw(Position+Vector2.UnitY*96);
-		tex.Draw(Position - Vector2.UnitY * 32);
+		card = card.GetSubtexture(0, card.Height-(int)height, card.Width, (int)height);
+		card.Draw(Position+Vector2.UnitY*96);
+		cardTop.Draw(Position - Vector2.UnitY * 32);
 
 		// Substring(7) drops the first seven characters of the pack key to build the dialog key.
 		// Keys shorter than that would throw here.
 		ActiveFont.Draw(bookmarks[1].Key == "Training" ? Dialog.Clean("celesteArcade_Training_packName") : Dialog.Clean(bookmarks[1].Key.Substring(7) + "_packName"), Position+new Vector2(420, height - 30), new Vector2(0.5f, 0.0f), Vector2.One * 1f, Color.Black * 0.8f);
 		// With flashes disabled, the highlight stays on a single colour. Otherwise it alternates
 		// every 0.1 s.
-		col = Settings.Instance.DisableFlashes ? TextMenu.HighlightColorA : (Scene.RawTimeActive % 0.2 > 0.1f) ? TextMenu.HighlightColorA : TextMenu.HighlightColorB;
+		highlight = Settings.Instance.DisableFlashes ? TextMenu.HighlightColorA : (Scene.RawTimeActive % 0.2 > 0.1f) ? TextMenu.HighlightColorA : TextMenu.HighlightColorB;
 		if (SMBModule.PublicSaveData.PackName == "Training" && trainingPack != null)
 		{
 			string mapInner = SMBModule.smbPacks[trainingPack].MapName + "_" + trainingLevel;
 			if (height > TrainingHeight-110)
 				ActiveFont.DrawOutline("< " + Dialog.Clean(trainingPack.Substring(7) + "_packName") + " >",
 					Position + new Vector2(425, height - 300), new Vector2(0.5f, 0),
-					Vector2.One * 1f, trainingSelection == 0 ? col : Color.White, 2, Color.Black);
+					Vector2.One * 1f, trainingSelection == 0 ? highlight : Color.White, 2, Color.Black);
 			if (height > TrainingHeight-170)
 				ActiveFont.DrawOutline("< " + Dialog.Clean(mapInner + "_arcadeName") + " >",
 					Position + new Vector2(425, height - 240), new Vector2(0.5f, 0),
-					Vector2.One * 1f, trainingSelection == 1 ? col : Color.White, 2, Color.Black);
+					Vector2.One * 1f, trainingSelection == 1 ? highlight : Color.White, 2, Color.Black);
 			float best = SMBModule.PublicSaveData.GetBestTime(mapInner);
 			// The stored best time is divided by 60 and rounded up to the hundredth. For example,
 			// 3000 becomes 50.00.
@@ -526,16 +521,16 @@ public class SMBMenu : global::Celeste.Oui
 		{
 			if (height > OpenHeight-110)
 				ActiveFont.DrawOutline("< " + Dialog.Clean($"celesteArcade_type_{SMBModule.PublicSaveData.type}") + " >", Position+new Vector2(425, height - 240), new Vector2(0.5f, 0),
-					Vector2.One * 1f, col, 2, Color.Black);
+					Vector2.One * 1f, highlight, 2, Color.Black);
 			if (SMBModule.PublicSaveData.type == GameplayType.Arcade)
 				ActiveFont.Draw($"{Dialog.Clean("celesteArcade_score")}: {SMBModule.PublicSaveData.GetHighscore(bookmarks[1].Key):n0}", Position+new Vector2(425, height - 180), new Vector2(0.5f, 0.0f), Vector2.One * 1f, Color.Black * 0.8f);
 			else
 				ActiveFont.Draw(Dialog.Clean($"celesteArcade_type_{SMBModule.PublicSaveData.type}Explain"), Position+new Vector2(425, height - 170), new Vector2(0.5f, 0.0f), Vector2.One * 0.75f, Color.Black * 0.8f);
 		}
-		tex3.Draw(Position - Vector2.UnitX * 60, Vector2.Zero, Calc.HexToColor("6f9bb2"));
-		tex4.Draw(Position - Vector2.UnitX * 60, Vector2.Zero, Calc.HexToColor("33567d"));
+		title.Draw(Position - Vector2.UnitX * 60, Vector2.Zero, Calc.HexToColor("6f9bb2"));
+		accent.Draw(Position - Vector2.UnitX * 60, Vector2.Zero, Calc.HexToColor("33567d"));
 		foreach (var bookmark in bookmarks)
-			if (bookmark.depth > oohmi) bookmark.Render(Position + Vector2.UnitY * height);
+			if (bookmark.depth > frontDepth) bookmark.Render(Position + Vector2.UnitY * height);
 		
 		ActiveFont.Draw(Dialog.Clean("ElmeRix_MENUSTART"), Position + new Vector2(50, 40),new Vector2(0,0), Vector2.One * 1.25f, Color.White * 0.8f);
 	}
@@ -568,10 +563,10 @@ public class SMBMenu : global::Celeste.Oui
 		{
 			BG.Draw(Position + offset, new Vector2(BG.Width / 2, 0),
 				Color.Lerp(Calc.HexToColor("3c6180"), Color.Black, Calc.Map(depth, 1, 0, 0, 0.7f)));
-			float ink = Math.Max(Icon.Width, Icon.Height);
+			float longestSide = Math.Max(Icon.Width, Icon.Height);
 			// The icon is scaled so its longer side is 110 px. For example, a 220 px icon is drawn
 			// at half size.
-			Icon.DrawCentered(Position+offset+Vector2.UnitY*105, Color.Lerp(Color.Gray, Color.White, depth), 110f / ink);
+			Icon.DrawCentered(Position+offset+Vector2.UnitY*105, Color.Lerp(Color.Gray, Color.White, depth), 110f / longestSide);
 		}
 	}
 }
