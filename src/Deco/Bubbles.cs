@@ -36,8 +36,7 @@ namespace CelesteSMB.Deco
 
         public Bubbles(Element element)
         {
-            Color c = Calc.HexToColor(element.Attr("color", "FFFFFF"));
-            bgColor = c;
+            bgColor = Calc.HexToColor(element.Attr("color", "FFFFFF"));
             // Seeding from the shared generator in a pushed state keeps the layout random without
             // changing the later game sequence.
             Calc.PushRandom(Calc.Random.Next());
@@ -86,20 +85,20 @@ namespace CelesteSMB.Deco
         /// </summary>
         private void Circle(Vector2 position, float radius, Color color, float factor, int resolution)
         {
-            Vector2 a = Vector2.UnitX * radius;
-            Vector2 perpendicular = Calc.Perpendicular(a);
+            Vector2 from = Vector2.UnitX * radius;
+            Vector2 fromPerpendicular = Calc.Perpendicular(from);
             for (int i = 1; i <= resolution; i++)
             {
-                Vector2 vector = Calc.AngleToVector((float)i * (MathF.PI / 2f) / (float)resolution, radius);
-                Vector2 perpendicular2 = Calc.Perpendicular(vector);
+                Vector2 to = Calc.AngleToVector((float)i * (MathF.PI / 2f) / (float)resolution, radius);
+                Vector2 toPerpendicular = Calc.Perpendicular(to);
                 // Deeper bubbles are blended toward white by their depth.
-                Color color2 = Color.Lerp(color, Color.White, factor);
-                Draw.Line(position + a, position + vector, color2);
-                Draw.Line(position - a, position - vector, color2);
-                Draw.Line(position + perpendicular, position + perpendicular2, color2);
-                Draw.Line(position - perpendicular, position - perpendicular2, color2);
-                a = vector;
-                perpendicular = perpendicular2;
+                Color lineColor = Color.Lerp(color, Color.White, factor);
+                Draw.Line(position + from, position + to, lineColor);
+                Draw.Line(position - from, position - to, lineColor);
+                Draw.Line(position + fromPerpendicular, position + toPerpendicular, lineColor);
+                Draw.Line(position - fromPerpendicular, position - toPerpendicular, lineColor);
+                from = to;
+                fromPerpendicular = toPerpendicular;
             }
         }
         public override void Render(Scene scene)

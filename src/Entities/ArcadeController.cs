@@ -196,9 +196,9 @@ public class ArcadeController : Entity
         StrawberryTotal = 0;
         // Counts every ArcadeBerry across the pack's rooms: small ones count 1 and others 10, so
         // two large and three small give 23. Rooms missing from the map are skipped.
-        foreach (string item in SMBModule.CurrentPack.RoomNames)
+        foreach (string room in SMBModule.CurrentPack.RoomNames)
         {
-            LevelData levelData = level.Session.MapData.Get(item);
+            LevelData levelData = level.Session.MapData.Get(room);
 
             if (levelData == null)
             {
@@ -216,19 +216,19 @@ public class ArcadeController : Entity
 
         
     }
-    private void Player_OnSpawn(Player obj)
+    private void Player_OnSpawn(Player player)
     {
         DidPause = false;
         if (SMBModule.IsInGame)
         {
-            ScoreCounter component = obj.Scene.Tracker.GetComponent<ScoreCounter>();
-            if (component != null)
+            ScoreCounter counter = player.Scene.Tracker.GetComponent<ScoreCounter>();
+            if (counter != null)
             {
-                component.HideScore();
+                counter.HideScore();
             }
 
             // IndexOf gives -1 when the spawn room is not in the pack's room list.
-            Level = SMBModule.CurrentPack.RoomNames.IndexOf(obj.SceneAs<Level>().Session.Level);
+            Level = SMBModule.CurrentPack.RoomNames.IndexOf(player.SceneAs<Level>().Session.Level);
 
 
         }

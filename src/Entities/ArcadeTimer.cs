@@ -74,10 +74,10 @@ public class ArcadeTimer : Entity
     private void Level_Reload(On.Celeste.Level.orig_Reload orig, Level self)
     {
         orig(self);
-        EndHeart in_level = self.Entities.FindFirst<EndHeart>();
-        if(in_level != null)
+        EndHeart endHeart = self.Entities.FindFirst<EndHeart>();
+        if(endHeart != null)
         {
-            ArcadeController.Timer = in_level.TimerAmount;
+            ArcadeController.Timer = endHeart.TimerAmount;
             rotateWiggler.Start();
             scaleWiggler.Start();
             heart.Play("safe");
@@ -174,7 +174,7 @@ public class ArcadeTimer : Entity
         int sec = ArcadeController.Timer / 60;
         // Hundredths of a second from frames, for example 125 frames gives 208 % 100 = 8, so the
         // display shows 2:08.
-        int mili = (int)(ArcadeController.Timer * 100 / 60f) % 100;
+        int hundredths = (int)(ArcadeController.Timer * 100 / 60f) % 100;
 
         Color mainColor = Color.White;
 
@@ -214,7 +214,7 @@ public class ArcadeTimer : Entity
 
         ActiveFont.DrawOutline(":", Position + new Vector2(-29, 35), Vector2.One / 2, (Vector2.One * scale), paused, 2, Color.Black);
 
-        ActiveFont.DrawOutline((mili / 10).ToString(), Position + new Vector2(-8, 33), Vector2.One / 2, (Vector2.One * scale), paused, 2, Color.Black);
-        ActiveFont.DrawOutline((mili % 10).ToString(), Position + new Vector2(20, 33), Vector2.One / 2, (Vector2.One * scale), paused, 2, Color.Black);
+        ActiveFont.DrawOutline((hundredths / 10).ToString(), Position + new Vector2(-8, 33), Vector2.One / 2, (Vector2.One * scale), paused, 2, Color.Black);
+        ActiveFont.DrawOutline((hundredths % 10).ToString(), Position + new Vector2(20, 33), Vector2.One / 2, (Vector2.One * scale), paused, 2, Color.Black);
     }
 }

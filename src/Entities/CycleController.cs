@@ -67,14 +67,14 @@ public class CycleController : Entity
         foreach (var key in controllers.Keys)
         {
             var controller = controllers[key];
-            var localoffset = offset * controller.rate;
+            var localOffset = offset * controller.rate;
             switch (controller.state)
             {
                 case CycleState.Playing:
-                    controller.timer = -localoffset;
+                    controller.timer = -localOffset;
                     break;
                 case CycleState.Backwards:
-                    controller.timer = localoffset;
+                    controller.timer = localOffset;
                     break;
             }
         }

@@ -101,26 +101,26 @@ public abstract class BaseSpinner : Entity
     /// </summary>
     protected void MoveTo(Vector2 position)
     {
-        Vector2 vector = position - Position;
+        Vector2 moved = position - Position;
         Position = position;
         switch (SpinnerType)
         {
             case "blade":
-                if (vector != Vector2.Zero && Scene.OnInterval(0.04f))
+                if (moved != Vector2.Zero && Scene.OnInterval(0.04f))
                 {
                     SceneAs<Level>().ParticlesBG.Emit(BladeTrackSpinner.P_Trail, 2, Position, Vector2.One * 3f);
                 }
 
                 break;
             case "star":
-                if (vector != Vector2.Zero && Scene.OnInterval(0.04f))
+                if (moved != Vector2.Zero && Scene.OnInterval(0.04f))
                 {
                     SceneAs<Level>().ParticlesBG.Emit(StarTrackSpinner.P_Trail[colorID], 1, Position, Vector2.One * 3f);
                 }
 
                 break;
             case "dust":
-                if (vector != Vector2.Zero && Scene.OnInterval(0.04f))
+                if (moved != Vector2.Zero && Scene.OnInterval(0.04f))
                 {
                     SceneAs<Level>().ParticlesBG.Emit(DustStaticSpinner.P_Move, 1, Position, Vector2.One * 4f);
                 }
@@ -128,9 +128,9 @@ public abstract class BaseSpinner : Entity
                 break;
         }
 
-        if (vector != Vector2.Zero && dusty != null)
+        if (moved != Vector2.Zero && dusty != null)
         {
-            dusty.EyeTargetDirection = Calc.SafeNormalize(vector);
+            dusty.EyeTargetDirection = Calc.SafeNormalize(moved);
         }
     }
 
@@ -140,40 +140,40 @@ public abstract class BaseSpinner : Entity
     /// </summary>
     private void Establish()
     {
-        Vector2 vector = Calc.SafeNormalize(Vector2.UnitX);
-        Vector2 vector2 = new Vector2(0f - vector.Y, vector.X);
-        bool flag = Scene.CollideCheck<Solid>(new Rectangle((int)(X + vector2.X * 4f) - 2, (int)(Y + vector2.Y * 4f) - 2, 4, 4));
-        if (!flag)
+        Vector2 axis = Calc.SafeNormalize(Vector2.UnitX);
+        Vector2 side = new Vector2(0f - axis.Y, axis.X);
+        bool solidBeside = Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f) - 2, (int)(Y + side.Y * 4f) - 2, 4, 4));
+        if (!solidBeside)
         {
-            vector2 = -vector2;
-            flag = Scene.CollideCheck<Solid>(new Rectangle((int)(X + vector2.X * 4f) - 2, (int)(Y + vector2.Y * 4f) - 2, 4, 4));
+            side = -side;
+            solidBeside = Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f) - 2, (int)(Y + side.Y * 4f) - 2, 4, 4));
         }
 
-        if (flag)
+        if (solidBeside)
         {
             float length = Vector2.UnitX.Length();
             // The direction is UnitX, so its length is 1 and this loop never runs.
-            for (int i = 8; (float)i < length && flag; i += 8)
+            for (int i = 8; (float)i < length && solidBeside; i += 8)
             {
-                flag = flag && Scene.CollideCheck<Solid>(new Rectangle((int)(X + vector2.X * 4f + vector.X * (float)i) - 2, (int)(Y + vector2.Y * 4f + vector.Y * (float)i) - 2, 4, 4));
+                solidBeside = solidBeside && Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f + axis.X * (float)i) - 2, (int)(Y + side.Y * 4f + axis.Y * (float)i) - 2, 4, 4));
             }
 
-            if (flag)
+            if (solidBeside)
             {
                 List<DustGraphic.Node> list = null;
-                if (vector2.X < 0f)
+                if (side.X < 0f)
                 {
                     list = dusty.LeftNodes;
                 }
-                else if (vector2.X > 0f)
+                else if (side.X > 0f)
                 {
                     list = dusty.RightNodes;
                 }
-                else if (vector2.Y < 0f)
+                else if (side.Y < 0f)
                 {
                     list = dusty.TopNodes;
                 }
-                else if (vector2.Y > 0f)
+                else if (side.Y > 0f)
                 {
                     list = dusty.BottomNodes;
                 }
@@ -186,8 +186,8 @@ public abstract class BaseSpinner : Entity
                     }
                 }
 
-                outwards = -vector2;
-                dusty.Position -= vector2;
+                outwards = -side;
+                dusty.Position -= side;
                 dusty.EyeDirection = (dusty.EyeTargetDirection = Calc.AngleToVector(Calc.AngleLerp(Calc.Angle(outwards), 0f, 0.3f), 1f));
             }
         }

@@ -45,8 +45,8 @@ public class EndHeart : Entity
     private Coroutine collectRoutine;
     private bool ready = false;
 
-    public EndHeart(EntityData data, Vector2 position)
-        : base(data.Position + position)
+    public EndHeart(EntityData data, Vector2 offset)
+        : base(data.Position + offset)
     {
         Bonus = data.Bool("bonus");
         type = data.Enum<HeartType>("type", HeartType.normal);
@@ -311,12 +311,12 @@ public class EndHeart : Entity
         else if (type == HeartType.red) multi = 3;
 
         // The bonus is doubled when at least half of the time remains.
-        bool eighty = ArcadeController.Timer * 2 >= TimerAmount; 
+        bool halfTime = ArcadeController.Timer * 2 >= TimerAmount; 
 
         // The counter gets the base amount and flags, while the score gets the multiplied total.
-        counter.DisplayScore(extraPoints, multi, eighty);
+        counter.DisplayScore(extraPoints, multi, halfTime);
         extraPoints *= multi;
-        if (eighty) extraPoints *= 2;
+        if (halfTime) extraPoints *= 2;
 
         while (!counter.ready) yield return null;
 
@@ -388,7 +388,6 @@ public class EndHeart : Entity
     public override void Update()
     {
         base.Update();
-        Player entity = Scene.Tracker.GetEntity<Player>();
 
         sp.Position = moveWiggleDir * moveWiggler.Value * -8;
     }
