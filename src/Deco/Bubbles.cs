@@ -47,9 +47,9 @@ namespace CelesteSMB.Deco
                 bubbles[i] = new Bubble
                 {
                     position = new Vector2(Calc.Range(Calc.Random, 0, WIDTH), Calc.Range(Calc.Random, 0, HEIGHT)),
-                    depth = Calc.Map((float)i, 0f, bubbles.Length, 0f, 1f),
+                    depth = Calc.Map(i, 0f, bubbles.Length, 0f, 1f),
                     size = Calc.Range(Calc.Random, MIN_SIZE, MAX_SIZE),
-                    wiggle = Calc.Range(Calc.Random, speed, Calc.Map((float)i, 0f, bubbles.Length, speed, 1.5f))
+                    wiggle = Calc.Range(Calc.Random, speed, Calc.Map(i, 0f, bubbles.Length, speed, 1.5f))
                 };
             }
             Calc.PopRandom();
@@ -89,7 +89,7 @@ namespace CelesteSMB.Deco
             Vector2 fromPerpendicular = Calc.Perpendicular(from);
             for (int i = 1; i <= resolution; i++)
             {
-                Vector2 to = Calc.AngleToVector((float)i * (MathF.PI / 2f) / (float)resolution, radius);
+                Vector2 to = Calc.AngleToVector(i * (MathF.PI / 2f) / resolution, radius);
                 Vector2 toPerpendicular = Calc.Perpendicular(to);
                 // Deeper bubbles are blended toward white by their depth.
                 Color lineColor = Color.Lerp(color, Color.White, factor);

@@ -51,15 +51,13 @@ public class ArcadeTimer : Entity
     public override void Removed(Scene scene)
     {
         base.Removed(scene);
-        // A new delegate can still unhook, because hook delegates compare equal by target and
-        // method.
-        On.Celeste.Level.Reload -= new On.Celeste.Level.hook_Reload(Level_Reload);
+        On.Celeste.Level.Reload -= Level_Reload;
     }
 
     public override void SceneEnd(Scene scene)
     {
         base.SceneEnd(scene);
-        On.Celeste.Level.Reload -= new On.Celeste.Level.hook_Reload(Level_Reload);
+        On.Celeste.Level.Reload -= Level_Reload;
     }
 
     public override void Added(Scene scene)

@@ -65,34 +65,34 @@ public class CycleBlock : Solid
         float angle = Calc.Angle(moved);
         if (moved.X > 0f)
         {
-            Vector2 position = new Vector2(base.Right - 1f, base.Top);
-            for (int j = 0; (float)j < base.Height; j += 4)
+            Vector2 position = new Vector2(Right - 1f, Top);
+            for (int j = 0; j < Height; j += 4)
             {
-                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position + Vector2.UnitY * (float)(2 + j + Calc.Range(Calc.Random, -1, 1)), angle);
+                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position + Vector2.UnitY * (2 + j + Calc.Range(Calc.Random, -1, 1)), angle);
             }
         }
         else if (moved.X < 0f)
         {
-            Vector2 position2 = new Vector2(base.Left, base.Top);
-            for (int k = 0; (float)k < base.Height; k += 4)
+            Vector2 position2 = new Vector2(Left, Top);
+            for (int k = 0; k < Height; k += 4)
             {
-                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position2 + Vector2.UnitY * (float)(2 + k + Calc.Range(Calc.Random, -1, 1)), angle);
+                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position2 + Vector2.UnitY * (2 + k + Calc.Range(Calc.Random, -1, 1)), angle);
             }
         }
         if (moved.Y > 0f)
         {
-            Vector2 position3 = new Vector2(base.Left, base.Bottom - 1f);
-            for (int l = 0; (float)l < base.Width; l += 4)
+            Vector2 position3 = new Vector2(Left, Bottom - 1f);
+            for (int l = 0; l < Width; l += 4)
             {
-                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position3 + Vector2.UnitX * (float)(2 + l + Calc.Range(Calc.Random, -1, 1)), angle);
+                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position3 + Vector2.UnitX * (2 + l + Calc.Range(Calc.Random, -1, 1)), angle);
             }
         }
         else if (moved.Y < 0f)
         {
-            Vector2 position4 = new Vector2(base.Left, base.Top);
-            for (int m = 0; (float)m < base.Width; m += 4)
+            Vector2 position4 = new Vector2(Left, Top);
+            for (int m = 0; m < Width; m += 4)
             {
-                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position4 + Vector2.UnitX * (float)(2 + m + Calc.Range(Calc.Random, -1, 1)), angle);
+                level.Particles.Emit(FinalBossMovingBlock.P_Stop, position4 + Vector2.UnitX * (2 + m + Calc.Range(Calc.Random, -1, 1)), angle);
             }
         }
     }

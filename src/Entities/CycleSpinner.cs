@@ -141,7 +141,7 @@ public abstract class BaseSpinner : Entity
     private void Establish()
     {
         Vector2 axis = Calc.SafeNormalize(Vector2.UnitX);
-        Vector2 side = new Vector2(0f - axis.Y, axis.X);
+        Vector2 side = new Vector2(-axis.Y, axis.X);
         bool solidBeside = Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f) - 2, (int)(Y + side.Y * 4f) - 2, 4, 4));
         if (!solidBeside)
         {
@@ -153,9 +153,9 @@ public abstract class BaseSpinner : Entity
         {
             float length = Vector2.UnitX.Length();
             // The direction is UnitX, so its length is 1 and this loop never runs.
-            for (int i = 8; (float)i < length && solidBeside; i += 8)
+            for (int i = 8; i < length && solidBeside; i += 8)
             {
-                solidBeside = solidBeside && Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f + axis.X * (float)i) - 2, (int)(Y + side.Y * 4f + axis.Y * (float)i) - 2, 4, 4));
+                solidBeside = solidBeside && Scene.CollideCheck<Solid>(new Rectangle((int)(X + side.X * 4f + axis.X * i) - 2, (int)(Y + side.Y * 4f + axis.Y * i) - 2, 4, 4));
             }
 
             if (solidBeside)
@@ -188,7 +188,7 @@ public abstract class BaseSpinner : Entity
 
                 outwards = -side;
                 dusty.Position -= side;
-                dusty.EyeDirection = (dusty.EyeTargetDirection = Calc.AngleToVector(Calc.AngleLerp(Calc.Angle(outwards), 0f, 0.3f), 1f));
+                dusty.EyeDirection = dusty.EyeTargetDirection = Calc.AngleToVector(Calc.AngleLerp(Calc.Angle(outwards), 0f, 0.3f), 1f);
             }
         }
     }
@@ -252,8 +252,8 @@ public class CycleSpinner : BaseSpinner
             // A cycle time of 2 divided by localSpeed makes one full turn, and the offset is counted
             // in turns. Map sends val 0 to 1 onto Pi to -Pi.
             float val = CycleController.GetTime(cycle) * localSpeed / 2 + cycleOffset;
-            if (Clockwise) val = 0 - val;
-            MoveTo(center + Calc.AngleToVector((Calc.Map(val, 0f, 1f, MathHelper.Pi, 0f - MathHelper.Pi)) + rotInit, length));
+            if (Clockwise) val = -val;
+            MoveTo(center + Calc.AngleToVector(Calc.Map(val, 0f, 1f, MathHelper.Pi, -MathHelper.Pi) + rotInit, length));
         }
     }
 }

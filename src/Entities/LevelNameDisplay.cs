@@ -21,7 +21,7 @@ namespace CelesteSMB.Entities
         {
             // Tagged to keep updating while paused, frozen or in a room transition, so the intro
             // animation is not held back.
-            Tag = (int)Tags.HUD | (int)Tags.PauseUpdate | (int)Tags.FrozenUpdate | (int)Tags.TransitionUpdate;
+            Tag = Tags.HUD | Tags.PauseUpdate | Tags.FrozenUpdate | Tags.TransitionUpdate;
             bg = GFX.Gui["strawberryCountBG"];
             Logger.Log("CelesteSMB", name);
             Add(counter = new LevelNameText(name));

@@ -18,7 +18,7 @@ namespace CelesteSMB.Entities
 
         public ScoreDisplay()
         {
-            Tag = (int)Tags.HUD | (int)Tags.Global | (int)Tags.PauseUpdate | (int)Tags.FrozenUpdate | (int)Tags.TransitionUpdate;
+            Tag = Tags.HUD | Tags.Global | Tags.PauseUpdate | Tags.FrozenUpdate | Tags.TransitionUpdate;
             bg = GFX.Gui["strawberryCountBG"];
             Add(counter = new ScoreCounter());
             Position.Y = 48;

@@ -45,13 +45,13 @@ namespace CelesteSMB.Entities
             icon = GFX.Game["ElmeRix/button/" + cycleState];
             if (side == DashSwitch.Sides.Up || side == DashSwitch.Sides.Down)
             {
-                base.Collider.Width = 16f;
-                base.Collider.Height = 8f;
+                Collider.Width = 16f;
+                Collider.Height = 8f;
             }
             else
             {
-                base.Collider.Width = 8f;
-                base.Collider.Height = 16f;
+                Collider.Width = 8f;
+                Collider.Height = 16f;
             }
             Add(sprite = GFX.SpriteBank.Create("dashSwitch_mirror"));
             switch (side)
@@ -117,7 +117,7 @@ namespace CelesteSMB.Entities
             {
                 // Pressing moves it 4 pixels inward and releasing moves it back; the equality
                 // check stops it shifting twice.
-                base.Position += pressDirection * 4f * (float)(pressed ? 1 : -1);
+                Position += pressDirection * 4f * (pressed ? 1 : -1);
                 // A pressed switch stops colliding, so it can only be released when another switch
                 // is hit.
                 Collidable = !pressed;
@@ -138,7 +138,7 @@ namespace CelesteSMB.Entities
             // Only a dash along the press direction counts, and a pressed switch ignores it.
             if (!isPressed && direction == pressDirection)
             {
-                Audio.Play("event:/game/05_mirror_temple/button_activate", base.Position);
+                Audio.Play("event:/game/05_mirror_temple/button_activate", Position);
                 // Every switch of the same cycle is updated, so switches sharing a state press and
                 // the rest release.
                 foreach(TimeSwitch entity in Scene.Tracker.GetEntities<TimeSwitch>())
