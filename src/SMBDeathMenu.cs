@@ -1,13 +1,9 @@
 using System;
-using System.Runtime.InteropServices.JavaScript;
 using Celeste;
-using Celeste.Mod;
 using CelesteSMB.Entities;
 using FMOD.Studio;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
 using Monocle;
-using YamlDotNet.Core;
 
 namespace CelesteSMB;
 

@@ -1,15 +1,9 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
-using System.Timers;
 using Celeste;
-using Celeste.Mod;
 using CelesteSMB.Entities;
-using Microsoft.VisualBasic;
 using Monocle;
-using Vector2 = Microsoft.Xna.Framework.Vector2;
 
 namespace CelesteSMB;
 

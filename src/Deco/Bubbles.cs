@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Monocle;
 using System;
 using static Celeste.BinaryPacker;
-using static Celeste.Mod.Everest;
 
 namespace CelesteSMB.Deco
 {

@@ -1,14 +1,7 @@
 using Celeste;
-using Celeste.Mod.Entities;
 using Monocle;
-using System;
-using System.Reflection.Emit;
-using System.Security.Cryptography;
 using static CelesteSMB.Entities.ScoreDisplay;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using System.Security.Policy;
-using static Celeste.Level;
 
 namespace CelesteSMB.Entities;
 

@@ -1,14 +1,6 @@
 using Celeste;
-using Celeste.Mod.Entities;
 using Monocle;
-using System.Reflection.Emit;
-using System.Security.Cryptography;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using System.Security.Policy;
-using static Celeste.Level;
-using Celeste.Mod;
-using System.IO;
 
 namespace CelesteSMB.Entities;
 

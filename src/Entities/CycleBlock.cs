@@ -1,4 +1,3 @@
-using System;
 using Celeste;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;

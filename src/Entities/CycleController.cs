@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Celeste;
-using Celeste.Mod;
 using Celeste.Mod.Entities;
 using Microsoft.Xna.Framework;
 using Monocle;

@@ -1,11 +1,6 @@
-using System;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Celeste;
 using Celeste.Mod.Entities;
-using CelesteSMB;
-using CelesteSMB.SaveInfo;
-using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Monocle;
 

@@ -1,12 +1,7 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
-using System.Linq;
 using Celeste;
 using Celeste.Mod.Entities;
-using CelesteSMB.SaveInfo;
-using FMOD.Studio;
 using Microsoft.Xna.Framework;
 using Monocle;
 using EventInstance = FMOD.Studio.EventInstance;

@@ -2,9 +2,6 @@ using Monocle;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Celeste;
-using Celeste.Mod.Entities;
-using Celeste.Mod;
-using FMOD.Studio;
 
 namespace CelesteSMB.Entities
 {

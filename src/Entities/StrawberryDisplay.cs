@@ -1,10 +1,6 @@
 using System;
 using Celeste;
 using Monocle;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Celeste.Mod.Entities;
-using Celeste.Mod;
 
 namespace CelesteSMB.Entities
 {
