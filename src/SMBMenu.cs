@@ -493,23 +493,23 @@ public class SMBMenu : Oui
 		highlight = Settings.Instance.DisableFlashes ? TextMenu.HighlightColorA : (Scene.RawTimeActive % 0.2 > 0.1f) ? TextMenu.HighlightColorA : TextMenu.HighlightColorB;
 		if (SMBModule.PublicSaveData.PackName == "Training" && trainingPack != null)
 		{
-			string mapInner = SMBModule.smbPacks[trainingPack].MapName + "_" + trainingLevel;
+			string roomKey = SMBModule.smbPacks[trainingPack].MapName + "_" + trainingLevel;
 			if (height > TrainingHeight-110)
 				ActiveFont.DrawOutline("< " + Dialog.Clean(trainingPack.Substring(7) + "_packName") + " >",
 					Position + new Vector2(425, height - 300), new Vector2(0.5f, 0),
 					Vector2.One * 1f, trainingSelection == 0 ? highlight : Color.White, 2, Color.Black);
 			if (height > TrainingHeight-170)
-				ActiveFont.DrawOutline("< " + Dialog.Clean(mapInner + "_arcadeName") + " >",
+				ActiveFont.DrawOutline("< " + Dialog.Clean(roomKey + "_arcadeName") + " >",
 					Position + new Vector2(425, height - 240), new Vector2(0.5f, 0),
 					Vector2.One * 1f, trainingSelection == 1 ? highlight : Color.White, 2, Color.Black);
-			float best = SMBModule.PublicSaveData.GetBestTime(mapInner);
+			float best = SMBModule.PublicSaveData.GetBestTime(roomKey);
 			// The stored best time is divided by 60 and rounded up to the hundredth. For example,
 			// 3000 becomes 50.00.
 			best = (int)Math.Ceiling(best * 100 / 60) / 100f;
 			// Any result over 59940 is shown as 0.00.
 			if (best > 59940)
 				best = 0;
-			ActiveFont.Draw($"{best:0.00} - {SMBModule.PublicSaveData.GetHighscore(mapInner):n0}", Position+new Vector2(425, height - 180), new Vector2(0.5f, 0.0f), Vector2.One * 1f, Color.Black * 0.8f);
+			ActiveFont.Draw($"{best:0.00} - {SMBModule.PublicSaveData.GetHighscore(roomKey):n0}", Position+new Vector2(425, height - 180), new Vector2(0.5f, 0.0f), Vector2.One * 1f, Color.Black * 0.8f);
 		}
 		else
 		{

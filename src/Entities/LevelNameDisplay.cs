@@ -11,7 +11,7 @@ namespace CelesteSMB.Entities
     /// </summary>
     public class LevelNameDisplay : Entity
     {
-        private LevelNameText counter;
+        private LevelNameText nameText;
         private MTexture bg;
 
         public LevelNameDisplay(string name)
@@ -21,7 +21,7 @@ namespace CelesteSMB.Entities
             Tag = Tags.HUD | Tags.PauseUpdate | Tags.FrozenUpdate | Tags.TransitionUpdate;
             bg = GFX.Gui["strawberryCountBG"];
             Logger.Log("CelesteSMB", name);
-            Add(counter = new LevelNameText(name));
+            Add(nameText = new LevelNameText(name));
             // Anchored 50 pixels above the bottom edge of the HUD canvas.
             Position.Y = Engine.Height - 50;
             Position.X = 10;
